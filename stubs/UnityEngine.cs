@@ -411,9 +411,3 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 }
-
-// The mod names this namespace but uses nothing from it.
-namespace UnityEngine.Rendering
-{
-    internal enum Unused { }
-}
