@@ -38,7 +38,7 @@ namespace IRegretNothing
             // Probe through whichever loader took over; if it still hands out the grenade, leave it be.
             bool found = false;
             // Goes through the current override. A throw counts as not found.
-            try { found = Resources.Load("fraggrenade") != null; } catch { }
+            try { found = Resources.Load(Grenade.Id) != null; } catch { }
             if (found) return;
 
             Plugin.Log.LogWarning("Another mod replaced the game's item loader without passing items along. Putting the grenade back.");
@@ -107,10 +107,10 @@ namespace IRegretNothing
             {
                 // Overwritten on every setup. The Contains check keeps repeated setups from adding
                 // duplicates to the pool.
-                Item.GlobalItems["fraggrenade"] = Grenade.NewInfo();
-                if (ItemLootPool.pool != null && ItemLootPool.pool.TryGetValue("utility", out List<string> pool) && !pool.Contains("fraggrenade"))
+                Item.GlobalItems[Grenade.Id] = Grenade.NewInfo();
+                if (ItemLootPool.pool != null && ItemLootPool.pool.TryGetValue("utility", out List<string> pool) && !pool.Contains(Grenade.Id))
                 {
-                    pool.Add("fraggrenade");
+                    pool.Add(Grenade.Id);
                 }
             }
             catch (Exception e) { Plugin.Log.LogError("Couldn't add the grenade: " + e); }
@@ -123,13 +123,13 @@ namespace IRegretNothing
     {
         private static bool Prefix(string str, ref string __result)
         {
-            if (str == null || !str.StartsWith("fraggrenade", StringComparison.OrdinalIgnoreCase)) return true;
+            if (str == null || !str.StartsWith(Grenade.Id, StringComparison.OrdinalIgnoreCase)) return true;
             // The prefix test is case-insensitive, so any casing of the exact id matches. Longer
             // keys other than the description go to the game.
-            if (str.Length == "fraggrenade".Length) { __result = "Frag Grenade"; return false; }
+            if (str.Length == Grenade.Id.Length) { __result = Grenade.Name; return false; }
             if (string.Equals(str, "fraggrenadedsc", StringComparison.OrdinalIgnoreCase))
             {
-                __result = "A hand grenade. Throwing it pulls the pin for you. Using it pulls the pin and lets you hold on to it, if you're brave.";
+                __result = Grenade.Desc;
                 return false;
             }
             return true;
@@ -153,7 +153,7 @@ namespace IRegretNothing
                 // Key 0 holds the choices for the spawn command's first argument. Any failure just
                 // leaves the grenade off the list.
                 if (auto == null || !auto.Contains(0)) return;
-                if (auto[0] is List<string> names && !names.Contains("fraggrenade")) names.Add("fraggrenade");
+                if (auto[0] is List<string> names && !names.Contains(Grenade.Id)) names.Add(Grenade.Id);
             }
             catch { }
         }
