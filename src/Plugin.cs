@@ -269,10 +269,10 @@ namespace IRegretNothing
 			hand = downArm = upArm = null;
 			// An out-of-range hand slot falls back to the front arm.
 			var slot = b.slots != null && b.handSlot >= 0 && b.handSlot < b.slots.Length ? b.slots[b.handSlot] : null;
-			string sfx = slot != null && slot.limb != null && slot.limb.name.EndsWith("B") ? "B" : "F";
-			hand = b.LimbByName("Hand" + sfx);
-			downArm = b.LimbByName("DownArm" + sfx);
-			upArm = b.LimbByName("UpArm" + sfx);
+			string suffix = slot != null && slot.limb != null && slot.limb.name.EndsWith("B") ? "B" : "F";
+			hand = b.LimbByName("Hand" + suffix);
+			downArm = b.LimbByName("DownArm" + suffix);
+			upArm = b.LimbByName("UpArm" + suffix);
 		}
 
 		static Vector3 Joint(Limb l)
@@ -470,11 +470,11 @@ namespace IRegretNothing
 			// Put the arm back down.
 			if (RaiseStart >= 0f) { RaiseStart = -1f; lower = 1f; }
 
-			float open = 0f;
+			float waited = 0f;
 			// The wait uses scaled time, so pausing extends it.
-			while (MouthItem != null && open < 6f)
+			while (MouthItem != null && waited < 6f)
 			{
-				open += Time.deltaTime;
+				waited += Time.deltaTime;
 				yield return null;
 			}
 			// Wait for the blast, up to six seconds, then reset.
