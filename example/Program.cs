@@ -36,8 +36,6 @@ Console.WriteLine("== 3. Name");
 foreach (var key in new[] { "fraggrenade", "FRAGGRENADE", "fraggrenadedsc", "dynamite" })
     Console.WriteLine($"{key}: {Locale.GetItem(key)}");
 
-Console.WriteLine("== 6. Console: spawn autofill: " + string.Join(", ", Game.console.SearchExact("spawn").argAutofill[0]));
-
 Console.WriteLine("== 4. Spawn");
 void Describe(string how, GameObject go)
 {
@@ -56,6 +54,8 @@ ResourcesAPI.overrideAPI = new OtherModLoader();
 Console.WriteLine($"Another mod's loader installed; fraggrenade: {Resources.Load("fraggrenade")?.name ?? "null"}");
 Frames.Run(3.05f);
 Console.WriteLine($"Three seconds later: loader {ResourcesAPI.overrideAPI.GetType().Name}, fraggrenade: {Resources.Load("fraggrenade")?.name}, dynamite: {Resources.Load("dynamite")?.name}");
+
+Console.WriteLine("== 6. Console: spawn autofill: " + string.Join(", ", Game.console.SearchExact("spawn").argAutofill[0]));
 
 Console.WriteLine("== 7. Use");
 var grenade = Utils.Create("fraggrenade", Vector2.zero).GetComponent<Item>();
